@@ -253,6 +253,7 @@ namespace Vector.PopupList {
 				DeleteOrSortGroup(newItems, groupIndex, groupEndItemIndex, isMRUGroup);
 				isMRUGroup = false;
 
+				RaiseReducedDisplayDataChanging();
 				mReducedDisplayItems = newItems;
 			}
 

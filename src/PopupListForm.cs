@@ -103,8 +103,13 @@ namespace Vector.PopupList {
         protected override void SetVisibleCore(bool newVisible) {
             if (!this.DesignMode) {
                 Form parentForm = mEditorControl.FindForm();
+                bool editorFocused = mEditorControl.Focused;
                 SetSimpleVisibleCore(this, parentForm == null ? IntPtr.Zero : parentForm.Handle, newVisible);
                 base.SetVisibleCore(newVisible);
+                // Mono focuses a form that it shows, whatever its styles: the focus goes back to the editor.
+                if (editorFocused && !mEditorControl.Focused) {
+                    mEditorControl.Focus();
+                }
             } else {
                 base.SetVisibleCore(newVisible);
             }
