@@ -21,6 +21,10 @@ namespace Vector.PopupList.Tests {
 				Assert.Equal(2 * t.ListView.GetItemRect(0).Height, t.ListView.ClientSize.Height);
 				Assert.True(t.TextBox.Focused);
 
+				// New rows hide the popup until the next Show.
+				t.PopupList.SetInputText("b", null, false);
+				Assert.False(t.PopupList.IsShown);
+				t.Open("ban", false);
 				t.PopupList.Hide();
 				Assert.False(t.PopupList.IsShown);
 				t.Open("zz", false);
@@ -51,6 +55,8 @@ namespace Vector.PopupList.Tests {
 		[Fact]
 		public void MouseOnAnItemRaisesItsEventsAndOnAHeaderNone() {
 			using (PopupListTestForm t = new PopupListTestForm()) {
+				// Shown, hidden by new rows and shown again, as typing does.
+				t.Open("a", false);
 				t.Open("ban", false);
 				List<string> events = new List<string>();
 				t.PopupList.ItemMouseHover += (sender, e) => events.Add("hover " + e.Item.DisplayText);
