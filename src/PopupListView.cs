@@ -123,16 +123,10 @@ namespace Vector.PopupList {
 			int direction = Math.Sign(step);
 
 			int target = Math.Max(0, Math.Min(count - 1, GetSelectedIndex() + step));
-			int index = target;
-			while (index >= 0 && index < count && GetProviderItem(index) == null) {
-				index += direction;
-			}
+			int index = FindItemRow(target, direction);
 			// No item left in that direction: the nearest one back towards the start point.
 			if (index < 0 || index >= count) {
-				index = target;
-				while (index >= 0 && index < count && GetProviderItem(index) == null) {
-					index -= direction;
-				}
+				index = FindItemRow(target, -direction);
 			}
 
 			if (GetProviderItem(index) != null) {
@@ -140,6 +134,17 @@ namespace Vector.PopupList {
 				EnsureVisible(index);
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// The first item row from index on in direction, passing over headers; out of range when
+		/// there is none.
+		/// </summary>
+		private int FindItemRow(int index, int direction) {
+			while (index >= 0 && index < this.VirtualListSize && GetProviderItem(index) == null) {
+				index += direction;
+			}
+			return index;
 		}
 
 		/// <summary>
