@@ -43,6 +43,7 @@ namespace Vector.PopupList
                 return;
 
             mTooltipController.HideHint();
+            mTooltipController.Active = false;
         }
 
         /// <summary>
@@ -56,6 +57,7 @@ namespace Vector.PopupList
             if (string.IsNullOrEmpty(tooltipText))
             {
                 mTooltipController.HideHint();
+                mTooltipController.Active = false;
                 return;
             }
 

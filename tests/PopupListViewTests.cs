@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -92,8 +93,13 @@ namespace Vector.PopupList.Tests {
 				Assert.True(hint.Left >= list.Right);
 				Assert.Equal(t.ListView.PointToScreen(t.ListView.GetItemRect(3).Location).Y, hint.Top);
 
+				object tooltip = t.ListView.GetType().GetField("mTooltip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(t.ListView);
+				PropertyInfo tooltipIsShown = tooltip.GetType().GetProperty("IsShown");
+				Assert.True((bool)tooltipIsShown.GetValue(tooltip));
+
 				t.PopupList.Hide();
 				Assert.False(hint.Visible);
+				Assert.False((bool)tooltipIsShown.GetValue(tooltip));
 			}
 		}
 
