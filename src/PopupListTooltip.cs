@@ -56,8 +56,7 @@ namespace Vector.PopupList
             // Null or empty text hides the current tooltip rather than showing an empty one.
             if (string.IsNullOrEmpty(tooltipText))
             {
-                mTooltipController.HideHint();
-                mTooltipController.Active = false;
+                Hide();
                 return;
             }
 
