@@ -29,7 +29,7 @@ namespace Vector.PopupList
             // Note: toolTip view is recreated less frequently with this value
             // setting it large value for working by default and hiding explicitly when it is needed
             mTooltipController.AutoPopDelay = Int32.MaxValue;
-            mTooltipController.CalcSize += new ToolTipControllerCalcSizeEventHandler(mToolTipController_CalcSize);
+            mTooltipController.CalcSize += new ToolTipControllerCalcSizeEventHandler(mTooltipController_CalcSize);
         }
 
         /// <summary>
@@ -77,32 +77,31 @@ namespace Vector.PopupList
             }
         }
 
-        void mToolTipController_CalcSize(object sender, ToolTipControllerCalcSizeEventArgs e)
+        void mTooltipController_CalcSize(object sender, ToolTipControllerCalcSizeEventArgs e)
         {
             // The tooltip is placed relative to the list's screen rectangle, which needs
             // mParent.Parent; a list with no parent control would throw here.
             System.Drawing.Rectangle rect = mParent.Parent.RectangleToScreen(mParent.Bounds);
-            int initial, x;
-            int y = 0;
+            int x;
+            int width = e.Size.Width;
 
-            y = e.Size.Width;
             // Only the vertical position of the requested point is kept; the horizontal position
             // always comes from the list bounds.
-            x = mTooltipPosition.Y;
+            int y = mTooltipPosition.Y;
 
             // If the tooltip would reach past the right edge of the screen (with a 14 pixel
             // margin), it goes to the left of the list instead. For example, with the list's right
             // edge at 1800, a 300 wide tooltip on a 1920 screen: 1800+300+14 > 1920, so it is
             // placed at Left-302.
-            if (rect.Right + y + 14 > Screen.FromControl(mParent).Bounds.Right)
-                initial = rect.Left - y - 2;
+            if (rect.Right + width + 14 > Screen.FromControl(mParent).Bounds.Right)
+                x = rect.Left - width - 2;
             else
-                initial = rect.Right + 1;
+                x = rect.Right + 1;
 
             if (!mTooltipController.Active)
                 mTooltipController.Active = true;
 
-            e.Position = new Point(initial, x);
+            e.Position = new Point(x, y);
         }
 
         /// <summary>
