@@ -193,14 +193,12 @@ namespace Vector.PopupList {
 				List<PopupListDisplayItemBase> prevItems = mDisplayItems;
 				List<PopupListDisplayItemBase> newItems = new List<PopupListDisplayItemBase>();
 				
-				int itemCounter = 0;
 				int mruItemCounter = 0;
 				int groupIndex = -1;
 				int groupEndItemIndex = -1;
 				bool isMRUGroup = false;
 				
-				int i = 0;
-				for (itemCounter = 0; i < prevItems.Count; ++i, ++itemCounter) {
+				for (int i = 0; i < prevItems.Count; ++i) {
 					PopupListDisplayItemBase item = prevItems[i];
 					
 					bool isMRUItem = false;
@@ -208,15 +206,13 @@ namespace Vector.PopupList {
 					// Entries below mFirstItemIndexAfterMRU belong to the MRU block; once four of
 					// them are kept, further MRU entries are skipped, but the MRU header still
 					// passes because it is counted by position, not type.
-					if (itemCounter < mFirstItemIndexAfterMRU) {
+					if (i < mFirstItemIndexAfterMRU) {
 						// this is an MRU item
 						isMRUItem = true;
 						isMRUGroup = true;
 						
-						if (isMRUItem) {
-							if (mruItemCounter == mMaxVisibleMRUItems) {
-								continue;
-							}
+						if (mruItemCounter == mMaxVisibleMRUItems) {
+							continue;
 						}
 					}
 
@@ -257,8 +253,7 @@ namespace Vector.PopupList {
 				mReducedDisplayItems = newItems;
 			}
 
-			int selectedIndex = -1;
-			selectedIndex = FindBestMatchItem(mInputText, itemToSelect, mReducedDisplayItems);
+			int selectedIndex = FindBestMatchItem(mInputText, itemToSelect, mReducedDisplayItems);
 			// With no match the first row is preselected, even if it is a group header.
 			if (-1 == selectedIndex) {
 				selectedIndex = 0;
