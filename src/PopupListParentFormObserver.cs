@@ -99,9 +99,9 @@ namespace Vector.PopupList
             foreach (var form in mObservedParentForms)
             {
                 if (form is Form)
-                    AttachFromParentForm(form);
+                    AttachToParentForm(form);
                 else
-                    AttachFromParentWpfWindow(form);
+                    AttachToParentWpfWindow(form);
             }
         }
 
@@ -109,7 +109,7 @@ namespace Vector.PopupList
         /// Adds resized, deactivated and moved handlers (WinForms) for observation
         /// </summary>
         /// <param name="o">System (WinForms) window being observed</param>
-        private void AttachFromParentForm(object o)
+        private void AttachToParentForm(object o)
         {
             var f = o as Form;
             f.LocationChanged += ParentForm_LocationChanged;
@@ -121,7 +121,7 @@ namespace Vector.PopupList
         /// Adds resized, deactivated and moved handlers (WPF) for observation
         /// </summary>
         /// <param name="o">System (WPF) window being observed</param>
-        private void AttachFromParentWpfWindow(object o)
+        private void AttachToParentWpfWindow(object o)
         {
             var w = o as Window;
             w.LocationChanged += ParentWindow_LocationChanged;
