@@ -55,11 +55,11 @@ namespace Vector.PopupList
 			mPopupForm.PopupListView.DisplayData = mDisplayData;
 
 			#region EventHandlers
-			this.mPopupForm.PopupListView.ListSizeChanged += new PopupListView.ListSizeChangedHandler(ListControl_ListSizeChanged);
-			this.mPopupForm.PopupListView.ListDataChanging += new PopupListView.ListDataChangingHandler(ListControl_ListDataChanging);
+			this.mPopupForm.PopupListView.ListSizeChanged += new PopupListView.ListSizeChangedHandler(PopupListView_ListSizeChanged);
+			this.mPopupForm.PopupListView.ListDataChanging += new PopupListView.ListDataChangingHandler(PopupListView_ListDataChanging);
 
-			this.mPopupForm.PopupListView.ListItemClicked += new PopupListView.ListItemClickedHandler(ListControl_ListItemClicked);
-			this.mPopupForm.PopupListView.ListItemDoubleClicked += new PopupListView.ListItemClickedHandler(ListControl_ListItemDoubleClicked);
+			this.mPopupForm.PopupListView.ListItemClicked += new PopupListView.ListItemClickedHandler(PopupListView_ListItemClicked);
+			this.mPopupForm.PopupListView.ListItemDoubleClicked += new PopupListView.ListItemClickedHandler(PopupListView_ListItemDoubleClicked);
 
 			this.mPopupForm.PopupListView.ListItemMouseDown += new PopupListView.ListItemMouseEventHandler(PopupListView_ListItemMouseDown);
 			this.mPopupForm.PopupListView.ListItemMouseUp += new PopupListView.ListItemMouseEventHandler(PopupListView_ListItemMouseUp);
@@ -81,11 +81,11 @@ namespace Vector.PopupList
 					#region Event-Unhandlers
 					// Each removal builds a new delegate, which still detaches because delegates
 					// for the same method and target compare equal.
-					this.mPopupForm.PopupListView.ListSizeChanged -= new PopupListView.ListSizeChangedHandler(ListControl_ListSizeChanged);
-					this.mPopupForm.PopupListView.ListDataChanging -= new PopupListView.ListDataChangingHandler(ListControl_ListDataChanging);
+					this.mPopupForm.PopupListView.ListSizeChanged -= new PopupListView.ListSizeChangedHandler(PopupListView_ListSizeChanged);
+					this.mPopupForm.PopupListView.ListDataChanging -= new PopupListView.ListDataChangingHandler(PopupListView_ListDataChanging);
 
-					this.mPopupForm.PopupListView.ListItemClicked -= new PopupListView.ListItemClickedHandler(ListControl_ListItemClicked);
-					this.mPopupForm.PopupListView.ListItemDoubleClicked -= new PopupListView.ListItemClickedHandler(ListControl_ListItemDoubleClicked);
+					this.mPopupForm.PopupListView.ListItemClicked -= new PopupListView.ListItemClickedHandler(PopupListView_ListItemClicked);
+					this.mPopupForm.PopupListView.ListItemDoubleClicked -= new PopupListView.ListItemClickedHandler(PopupListView_ListItemDoubleClicked);
 
 					this.mPopupForm.PopupListView.ListItemMouseDown -= new PopupListView.ListItemMouseEventHandler(PopupListView_ListItemMouseDown);
 					this.mPopupForm.PopupListView.ListItemMouseUp -= new PopupListView.ListItemMouseEventHandler(PopupListView_ListItemMouseUp);
@@ -155,7 +155,7 @@ namespace Vector.PopupList
 			}
 		}
 
-		void ListControl_ListSizeChanged(Size size)
+		void PopupListView_ListSizeChanged(Size size)
 		{
 			// When filtering leaves no items the popup is hidden, but the bounds are still
 			// adjusted below so the next Show starts from the current list size.
@@ -165,7 +165,7 @@ namespace Vector.PopupList
 			mPopupForm.AdjustAndSetPopupBounds(size);
 		}
 
-		void ListControl_ListDataChanging()
+		void PopupListView_ListDataChanging()
 		{
 			// The popup is hidden before its data changes; Show must be called again afterwards to
 			// bring it back.
@@ -343,12 +343,12 @@ namespace Vector.PopupList
 				this.ItemDoubleClicked(this, e);
 		}
 
-		void ListControl_ListItemClicked(Data.PopupListItem item)
+		void PopupListView_ListItemClicked(Data.PopupListItem item)
 		{
 			OnItemClicked(new PopupListItemClickedEventArgs(item));
 		}
 
-		void ListControl_ListItemDoubleClicked(Data.PopupListItem item)
+		void PopupListView_ListItemDoubleClicked(Data.PopupListItem item)
 		{
 			OnItemDoubleClicked(new PopupListItemClickedEventArgs(item));
 		}
