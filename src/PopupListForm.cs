@@ -172,7 +172,7 @@ namespace Vector.PopupList {
 			//	----> the columns would be not resized to fit the current bounds.
 			//	the reason could be that ListView implementation doesn't
 			//	set bounds immediately while I call a resize function
-			//	immediately。
+			//	immediately.
 			//
 			if (Visible) {
 				// While visible, the new bounds are applied on the next 1 ms timer tick so the
