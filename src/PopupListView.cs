@@ -148,13 +148,13 @@ namespace Vector.PopupList {
 		}
 
 		/// <summary>
-		/// Scrolls the list by the system's wheel lines for each 120 of delta.
+		/// Scrolls the list by the system's wheel lines for each wheel notch of delta.
 		/// </summary>
 		public bool NotifyMouseWheel(int delta) {
 			int count = this.VirtualListSize;
 			if (count > 0) {
 				int top = this.TopItem == null ? 0 : this.TopItem.Index;
-				int newTop = Math.Max(0, Math.Min(count - 1, top - delta * SystemInformation.MouseWheelScrollLines / 120));
+				int newTop = Math.Max(0, Math.Min(count - 1, top - delta * SystemInformation.MouseWheelScrollLines / SystemInformation.MouseWheelScrollDelta));
 				// A row above the view scrolls to the top, one below it to the bottom.
 				EnsureVisible(newTop < top ? newTop : Math.Min(count - 1, newTop + GetVisibleRowCount() - 1));
 			}
